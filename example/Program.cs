@@ -15,10 +15,13 @@ static class Program
         return menu.AddComponent<UISessionSettings>();
     }
 
+    static Button Toggle(UISessionSettings menu) =>
+        menu.GetComponent<UIDocument>().rootVisualElement.Q<Button>("StonewardsSessionVisibilityToggle");
+
     static void Print(string step, UISessionSettings menu)
     {
         VisualElement root = menu.GetComponent<UIDocument>().rootVisualElement;
-        Button button = root.Q<Button>("StonewardsSessionVisibilityToggle");
+        Button button = Toggle(menu);
         string seen = button == null ? "no button"
             : button.style.display.value == DisplayStyle.None ? "button hidden"
             : $"button '{button.text}' ({button.style.backgroundImage.value.name}), tooltip '{button.tooltip}'";
@@ -41,7 +44,7 @@ static class Program
         Engine.RunFrames(10);
         Print("hosting, Esc > Session shown", menu);
 
-        Button button = menu.GetComponent<UIDocument>().rootVisualElement.Q<Button>("StonewardsSessionVisibilityToggle");
+        Button button = Toggle(menu);
         button.SendEvent(new ClickEvent());
         Print("clicked", menu);
 
