@@ -287,7 +287,6 @@ namespace StonewardsSessionVisibility
                 host.style.paddingBottom = 10f;
                 // Retrieve through this plugin's explicit marker, not by CSS class.
                 Button button = screen.Q<Button>("StonewardsSessionVisibilityToggle");
-                Font controlFont;
                 if (button == null)
                 {
                     button = new Button(ToggleFromMenu) { name = "StonewardsSessionVisibilityToggle", text = "VISIBILITY: PUBLIC" };
@@ -302,7 +301,7 @@ namespace StonewardsSessionVisibility
                     button.RegisterCallback<FocusOutEvent>(_ => { _buttonHovered = false; ApplyGameButtonStyle(); });
                 }
                 // Copy the Return button's resolved font explicitly when it has one.
-                controlFont = returnButton.resolvedStyle.unityFont;
+                Font controlFont = returnButton.resolvedStyle.unityFont;
                 if (controlFont != null) button.style.unityFont = controlFont;
 
                 button.style.position = Position.Relative;
@@ -342,8 +341,7 @@ namespace StonewardsSessionVisibility
                 // Place directly after the title within the same header band.
                 VisualElement titleChild = title;
                 while (titleChild.parent != null && titleChild.parent != host) titleChild = titleChild.parent;
-                int titleIndex = host.IndexOf(titleChild);
-                int insertIndex = titleIndex + 1;
+                int insertIndex = host.IndexOf(titleChild) + 1;
                 // Reinserting is skipped when the button is already right after the title, so
                 // repeated mounts do not reshuffle the header.
                 if (button.parent != host || host.IndexOf(button) != insertIndex) host.Insert(insertIndex, button);
