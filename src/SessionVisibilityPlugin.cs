@@ -269,22 +269,22 @@ namespace StonewardsSessionVisibility
                     _plugin.Logger.LogWarning("Native Session title or Return button not found; visibility control unavailable.");
                     return;
                 }
-                VisualElement host = FindSessionHeader(title, screen);
+                VisualElement header = FindSessionHeader(title, screen);
                 // Sizing styles applied to the whole screen would distort the popup, so mounting
                 // stops here.
-                if (host == null || host == screen) return;
+                if (header == null || header == screen) return;
 
                 // Embed in the existing Session header: same color language,
                 // z-order, and no empty band added under the title.
-                host.style.height = StyleKeyword.Auto;
+                header.style.height = StyleKeyword.Auto;
                 // The header grows to hold both the title and the 39-unit button plus its margins.
-                host.style.minHeight = 118f;
-                host.style.flexDirection = FlexDirection.Column;
-                host.style.alignItems = Align.Center;
-                host.style.justifyContent = Justify.Center;
-                host.style.flexShrink = 0f;
-                host.style.paddingTop = 8f;
-                host.style.paddingBottom = 10f;
+                header.style.minHeight = 118f;
+                header.style.flexDirection = FlexDirection.Column;
+                header.style.alignItems = Align.Center;
+                header.style.justifyContent = Justify.Center;
+                header.style.flexShrink = 0f;
+                header.style.paddingTop = 8f;
+                header.style.paddingBottom = 10f;
                 // Retrieve through this plugin's explicit marker, not by CSS class.
                 Button button = screen.Q<Button>("StonewardsSessionVisibilityToggle");
                 if (button == null)
@@ -340,16 +340,16 @@ namespace StonewardsSessionVisibility
 
                 // Place directly after the title within the same header band.
                 VisualElement titleChild = title;
-                while (titleChild.parent != null && titleChild.parent != host) titleChild = titleChild.parent;
-                int insertIndex = host.IndexOf(titleChild) + 1;
+                while (titleChild.parent != null && titleChild.parent != header) titleChild = titleChild.parent;
+                int insertIndex = header.IndexOf(titleChild) + 1;
                 // Reinserting is skipped when the button is already right after the title, so
                 // repeated mounts do not reshuffle the header.
-                if (button.parent != host || host.IndexOf(button) != insertIndex) host.Insert(insertIndex, button);
+                if (button.parent != header || header.IndexOf(button) != insertIndex) header.Insert(insertIndex, button);
                 // A different screen element is new UI that has not been enlarged yet, so
                 // expansion must run again for it.
                 if (_sessionScreen != screen) _sessionLayoutExpanded = false;
                 _sessionScreen = screen;
-                _sessionHeader = host;
+                _sessionHeader = header;
                 _visibilityButton = button;
                 // A freshly mounted button starts unhovered. Otherwise a stale hover flag from an
                 // earlier screen would keep the highlighted frame.
@@ -475,9 +475,9 @@ namespace StonewardsSessionVisibility
             if (_visibilityButton == null || _visibilityButton.panel == null) return;
             Mode mode = Mode.Friends;
             // Both checks must pass. A lobby owner whose game mode cannot be read sees no button.
-            bool host = TryGetLobby(out CSteamID lobby) && TryReadMode(out mode);
-            _visibilityButton.style.display = host ? DisplayStyle.Flex : DisplayStyle.None;
-            if (!host) return;
+            bool showButton = TryGetLobby(out CSteamID lobby) && TryReadMode(out mode);
+            _visibilityButton.style.display = showButton ? DisplayStyle.Flex : DisplayStyle.None;
+            if (!showButton) return;
             bool locked = false;
             // If reading the lock throws, the lobby is shown as unlocked instead of the button
             // being hidden.
